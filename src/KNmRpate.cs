@@ -70,8 +70,12 @@ namespace KNmRpateBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel without closing the previous one. The service contract requires
-            // a session, so server-side session state starts over on the new channel.
+            // Aborts the previous channel before replacing it. The service contract requires a
+            // session, so server-side session state starts over on the new channel.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -113,20 +117,11 @@ namespace KNmRpateBD
                     return lObj;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                // TimeoutException is not a CommunicationException, so it needs its own catch to
-                // get the same reconnect-and-retry.
-                InicializaServer();
-                object lObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lObj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lObj;
-                }
+                // The server may already have applied the delta, so a timeout is reported and the
+                // delta is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -577,14 +572,10 @@ namespace KNmRpateBD
                 pDataOUT = outObject;
                 return intReturn;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] a = (object[])pDataIN;
-                object[] outObject;
-                int intReturn = com.EjecutarSQL(a, out outObject, out pStError);
-                pDataOUT = outObject;
-                return intReturn;
+                // The server may already have run the statement, so it is not sent again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -622,7 +613,7 @@ namespace KNmRpateBD
 
         /// <summary>
         /// Close on a faulted channel throws, so a faulted channel is aborted instead. Only the
-        /// current channel is released. Channels replaced by Set_Appserver are not closed here.
+        /// current channel is released. Set_Appserver already aborted the channels it replaced.
         /// </summary>
         public void Dispose()
         {

@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KNmRpateBD;
 using Midas;
 using Xunit;
@@ -49,10 +51,10 @@ public class KNmRpateTests : IDisposable
     }
 
     /// <summary>What the in-process stand-in prints for the calls that it receives.</summary>
-    static string Printed(Action call)
+    static string Printed(Action call, StringWriter printed = null)
     {
         TextWriter console = Console.Out;
-        var printed = new StringWriter();
+        printed = printed ?? new StringWriter();
         Console.SetOut(printed);
         try
         {
@@ -63,6 +65,26 @@ public class KNmRpateTests : IDisposable
             Console.SetOut(console);
         }
         return printed.ToString();
+    }
+
+    /// <summary>Keeps the stand-in busy, once it has printed the first call, past the client's timeout.</summary>
+    class Slow : StringWriter
+    {
+        bool slept;
+
+        public override void WriteLine(string value)
+        {
+            base.WriteLine(value);
+            if (!slept) Thread.Sleep(2000);
+            slept = true;
+        }
+    }
+
+    /// <summary>The binding's timeout is a minute; this shortens the instance's channel's to half a second.</summary>
+    static KNmRpate TimingOut(KNmRpate rpate)
+    {
+        ((IContextChannel)typeof(KNmRpate).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rpate)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+        return rpate;
     }
 
     [Fact]
@@ -226,5 +248,16 @@ public class KNmRpateTests : IDisposable
         host = AppServer.AppServerService.Open(port);
         Assert.Equal("1\n2\n", Text(retrying.AS_GetRecords("Dropped", -1, out recsOut, 0, "", ref parameters, ref ownerData)));
         Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => reporting.BuscarFechaServidor()).Message);
+    }
+
+    [Fact]
+    public void TimedOut_ApplyUpdatesAndEjecutarSQL_AreReported_NotSentAgain()
+    {
+        KNmRpate applying = TimingOut(Connected()), executing = TimingOut(Connected());
+        object ownerData = null, dataOut;
+        int errorCount;
+        string error, inactive = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        Assert.Equal("AS_ApplyUpdates(Slow, 1;Ana, -1, null)" + Environment.NewLine, Printed(() => Assert.Equal("System.TimeoutException" + inactive, Assert.Throws<COMException>(() => applying.AS_ApplyUpdates("Slow", Packet("1;Ana"), -1, out errorCount, ref ownerData)).Message), new Slow()));
+        Assert.Equal("EjecutarSQL(SELECT 1)" + Environment.NewLine, Printed(() => Assert.Equal("System.TimeoutException  " + inactive, Assert.Throws<COMException>(() => executing.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message), new Slow()));
     }
 }
