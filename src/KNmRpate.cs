@@ -147,7 +147,7 @@ namespace KNmRpateBD
             object[] p;
             // The contract needs object[], so a single value is wrapped. For example, Params = 5
             // is sent as { 5 }, while an existing array is passed through unchanged.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 p = (object[])Params;
             }
