@@ -501,8 +501,7 @@ namespace KNmRpateBD
                 // The cast is inside the try block, so a non-array argument is reported as a
                 // COMException carrying the InvalidCastException type name.
                 object[] a = (object[])pDataIN;
-                int intReturn = com.GenerarRMT(a);
-                return intReturn;
+                return com.GenerarRMT(a);
             }
             catch (System.ServiceModel.FaultException e)
             {
